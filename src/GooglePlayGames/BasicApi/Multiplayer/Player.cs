@@ -1,0 +1,23 @@
+using UnityEngine;
+using UnityEngine.SocialPlatforms;
+
+namespace GooglePlayGames.BasicApi.Multiplayer
+{
+    /// <summary>
+    /// A player in a multiplayer match.
+    /// </summary>
+    public class Player : PlayGamesUserProfile
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="Player"/> class.
+        /// </summary>
+        /// <param name="displayName">Player name.</param>
+        /// <param name="playerId">Player identifier.</param>
+        /// <param name="avatarUrl">Avatar URL.</param>
+        internal Player(string displayName, string playerId, string avatarUrl)
+            : base(displayName, playerId, avatarUrl)
+        {
+
+        }
+    }
+}

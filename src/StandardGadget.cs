@@ -1,0 +1,6 @@
+public class StandardGadget : BaseGadget
+{
+	public override void Setup()
+	{
+	}
+}
