@@ -113,7 +113,7 @@ public class AreaGadget
                             {
 
                                 StartCoroutine(MatchEffect(_initialSelectionPosition, swapTile.transform.position));
-                                _stage.SwitchSubState(Stage.SubState.Consolidate);
+                                _stage.SwitchSubState((int)StageSubState.Match);
 
 
                         PostMatchUpdate();

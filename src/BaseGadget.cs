@@ -147,7 +147,7 @@ public abstract class BaseGadget : MonoBehaviour, IGadget
                             if (_stage.SelectedTiles[0].Id == _stage.SelectedTiles[1].Id &&
                                 _stage.SelectedTiles[0].PartIndex != _stage.SelectedTiles[1].PartIndex)
                             {
-                                _stage.SwitchSubState(StageManager.SubState.match);
+                                _stage.SwitchSubState((int)StageSubState.Match);
                                 PostMatchUpdate();
                             }
                             else

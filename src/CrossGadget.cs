@@ -155,7 +155,7 @@ public class CrossGadget : BaseGadget
                             {
                                 StartCoroutine(MatchEffect(_initialSelectionPosition, tile.transform.position));
 
-                                _stage.SwitchSubState(StageManager.SubState.match);
+                                _stage.SwitchSubState((int)StageSubState.Match);
                                 PostMatchUpdate();
                                 _stats.IncrementStat(UserStatId.equip_pinpoint_used, UserStatScope.round, 1);
                             }

@@ -44,7 +44,7 @@ public class InventoryCriteria : BaseCriteria {
         // stock level exists.
         if (RepeatCount == 0) CurrentCount = 0;
 
-        var stat = _inventory.GetStockLevel(ItemId);
+        int? stat = _inventory.GetStockLevel(ItemId);
 
         // An item with no stock level never matches, so it never completes.
         if (!stat.HasValue) return false;

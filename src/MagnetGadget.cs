@@ -134,7 +134,7 @@ public class MagnetGadget : BaseGadget
 								SetCursorPosition(cleaned[0].transform.position.x, cleaned[0].transform.position.y,
 									cleaned[1].transform.position.x, cleaned[1].transform.position.y);
 										
-								_stage.SwitchSubState(SubStateId.waitForShuffle);
+								_stage.SwitchSubState((int)StageSubState.Match);
 								PostMatchUpdate();
 										
 								_stats.IncrementStat(UserStatId.equip_magnet_used, UserStatScope.round, 1);

@@ -132,7 +132,7 @@ public class QuantumGadget : BaseGadget
 										
 							if (_stage.SelectedTiles.Count > 1)
 							{
-								_stage.SwitchSubState(SubStateId.waitForShuffle);
+								_stage.SwitchSubState((int)StageSubState.Match);
 								PostMatchUpdate();
 										
 								_stats.IncrementStat(UserStatId.equip_quantum_used, UserStatScope.round, 1);

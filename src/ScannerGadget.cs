@@ -137,7 +137,7 @@ public class ScannerGadget : BaseGadget
 										
 								if (_stage.SelectedTiles.Count > 1)
 								{
-									_stage.SwitchSubState(SubStateId.waitForShuffle);
+									_stage.SwitchSubState((int)StageSubState.Match);
 									PostMatchUpdate();
 										
 									_stats.IncrementStat(UserStatId.equip_scanner_used, UserStatScope.round, 1);

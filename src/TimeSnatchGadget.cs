@@ -52,7 +52,7 @@ public class TimeSnatchGadget : BaseGadget
 								    && _stage.SelectedTiles[0].PartIndex != _stage.SelectedTiles[1].PartIndex)
 								{
 									_stage.timer.Seconds++;
-									_stage.SwitchSubState(SubStateId.waitForShuffle);
+									_stage.SwitchSubState((int)StageSubState.Match);
 								}
 								else
 								{

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.Purchasing;
-using UnityEngine.Purchasing.Security;
 using TMPro;
 
 public class UserShop : MonoBehaviour, IStoreListener {

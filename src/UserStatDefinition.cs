@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Networking;
 
 [CreateAssetMenu]
 public class UserStatDefinition : ScriptableObject

@@ -60,7 +60,7 @@ namespace Assets.Script.Stage.Gadgets
 								if (_stage.SelectedTiles[0].Id == _stage.SelectedTiles[1].Id
 								    && _stage.SelectedTiles[0].PartIndex != _stage.SelectedTiles[1].PartIndex)
 								{
-									_stage.SwitchSubState(SubStateId.waitForShuffle);
+									_stage.SwitchSubState((int)StageSubState.Match);
 								}
 								else
 								{

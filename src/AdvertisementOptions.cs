@@ -1,0 +1,6 @@
+[System.Flags]
+public enum AdvertisementOptions
+{
+    ShowConfirm = 1,
+    ShowResult = 2
+}

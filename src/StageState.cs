@@ -1,0 +1,11 @@
+public enum StageState
+{
+    Starting,
+    Running,
+    Finished,
+    NewGame,
+    ExitToMenu,
+    ExitToShop,
+    Paused,
+    Quit
+}

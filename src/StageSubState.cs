@@ -1,0 +1,8 @@
+public enum StageSubState
+{
+    Running,
+    Powerup,
+    Match,
+    RoundComplete,
+    RoundFailed
+}

@@ -1,0 +1,7 @@
+public enum StageTileType
+{
+    Up,
+    Left,
+    Down,
+    Right
+}

@@ -1,0 +1,6 @@
+public enum TransitionDoorType
+{
+    ClosedToOpen,
+    OpenToClosed,
+    OpenToClosedElevator
+}

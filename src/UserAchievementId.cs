@@ -1,0 +1,6 @@
+public enum UserAchievementId
+{
+    first_rescue,
+    full_charge,
+    well_equipped
+}

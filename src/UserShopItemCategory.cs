@@ -1,0 +1,6 @@
+public enum UserShopItemCategory
+{
+    equip,
+    addon,
+    extras
+}

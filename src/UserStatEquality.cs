@@ -1,0 +1,7 @@
+public enum UserStatEquality
+{
+    LessThan,
+    EqualTo,
+    MoreThan,
+    Between
+}
