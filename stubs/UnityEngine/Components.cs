@@ -221,15 +221,20 @@ namespace UnityEngine
 
         private Dictionary<string, State> _states = new Dictionary<string, State>();
         private Dictionary<string, int> _parameters = new Dictionary<string, int>();
+        private string _default;
         private string _current;
         private float _time;
         private float _eventsUpTo;
 
         public string CurrentState { get { return _current; } }
 
-        /// <summary>Host side: a state, its length in seconds, and the state it moves to at its end.</summary>
+        /// <summary>
+        /// Host side: a state, its length in seconds, and the state it moves to at its end. The
+        /// first state added is the default one, played when nothing else was.
+        /// </summary>
         public State AddState(string name, float length = 1f, string next = null)
         {
+            if (_default == null) _default = name;
             return _states[name] = new State { length = length, next = next };
         }
 
@@ -271,6 +276,7 @@ namespace UnityEngine
 
         internal void Tick(float deltaTime)
         {
+            if (_current == null && _default != null) Play(_default);
             if (_current == null) return;
             var state = Current;
             _time += deltaTime / state.length;
