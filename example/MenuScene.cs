@@ -18,7 +18,6 @@ public static class MenuScene
     public static void Build()
     {
         Obj("Main Camera").Add<Camera>().transform.position = new Vector3(0, 0, -10);
-        var menu = Obj("MenuManager").Add<MenuManager>();
         Obj("ScreenShots").Add<HighResScreenShots>();
 
         var data = Obj("UserData");
@@ -36,6 +35,7 @@ public static class MenuScene
         shop.userInventory = inventory;
         shop.SaleItems = GameAssets.ShopItems.ToList();
         Obj("Purchaser").Add<CompleteProject.Purchaser>();
+        var menu = Obj("MenuManager").Add<MenuManager>();
         var debug = Obj("Debug").Add<DebugManager>();
         debug.achievements = achievements;
 

@@ -227,7 +227,7 @@ public class ShopUIBinding : MonoBehaviour
                 }                
 
                 _lockGo.SetActive(!ShopItem.IsAvailable);
-                _lockGo.GetComponentInChildren<TextMeshProUGUI>().text = ShopItem.LockDescription;
+                _lockGo.GetComponentInChildren<TextMeshProUGUI>(true).text = ShopItem.LockDescription;
 
                 _isUpdate = false;
             }

@@ -820,6 +820,13 @@ public class StageManager : MonoBehaviour
                     {
                         Instantiate(tile.Completed, completePosition, Quaternion.identity, _deathAnimations.transform);
                     }
+
+                    if (tile.Bonus != null)
+                    {
+                        var bonus = Instantiate(tile.Bonus, completePosition, Quaternion.identity, _deathAnimations.transform);
+                        bonus.Inventory = Inventory;
+                        bonus.Stats = UserData;
+                    }
                     
                     _swapGrid[_selectedTiles[tileIndex].GridX, _selectedTiles[tileIndex].GridY] = null;
                     _swapGrid[_selectedTiles[tileIndex + 1].GridX, _selectedTiles[tileIndex + 1].GridY] = null;
@@ -1060,7 +1067,7 @@ public class StageManager : MonoBehaviour
     
     public void SwitchState(int state)
     {
-        if (state == (int)StageState.NewGame)
+        if (state == (int)StageState.NewGame || state == (int)StageState.Quit)
         {
             Time.timeScale = 1.0f;
         }

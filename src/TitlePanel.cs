@@ -103,7 +103,7 @@ public class TitlePanel : MenuPanel
     {
         if (CommonData.IsMeltdown)
         {
-            var leaderboard = gameoverPanel.GetComponentInChildren<LeaderboardManager>();
+            var leaderboard = gameoverPanel.GetComponentInChildren<LeaderboardManager>(true);
             if (leaderboard)
             {
                 StartCoroutine(leaderboard.Load());
