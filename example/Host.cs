@@ -54,21 +54,36 @@ public static class Host
         return float.Parse(word, CultureInfo.InvariantCulture);
     }
 
-    /// <summary>Finds an object by its scene path, active or not.</summary>
+    /// <summary>
+    /// Finds an object by its scene path, active or not. A name repeated among siblings takes its
+    /// index, as show prints it: Content/ShopItem(Clone)[2].
+    /// </summary>
     public static GameObject Find(string path)
     {
-        var parts = path.Trim('/').Split('/');
-        foreach (var root in Engine.LiveObjects.Where(o => o.transform.parent == null && o.name == parts[0]).ToArray())
+        Transform found = null;
+        foreach (var part in path.Trim('/').Split('/'))
         {
-            var found = parts.Length == 1 ? root.transform : root.transform.Find(string.Join("/", parts.Skip(1)));
-            if (found != null) return found.gameObject;
+            var siblings = found == null
+                ? Engine.LiveObjects.Where(o => o.transform.parent == null).Select(o => o.transform).ToArray()
+                : found.Cast<Transform>().ToArray();
+            found = siblings.FirstOrDefault(t => NameOf(t, siblings) == part) ?? siblings.FirstOrDefault(t => t.name == part);
+            if (found == null) return null;
         }
-        return null;
+        return found.gameObject;
+    }
+
+    private static string NameOf(Transform t, Transform[] siblings)
+    {
+        var same = siblings.Where(s => s.name == t.name).ToList();
+        return same.Count > 1 ? t.name + "[" + same.IndexOf(t) + "]" : t.name;
     }
 
     public static string PathOf(Transform t)
     {
-        return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+        var siblings = t.parent == null
+            ? Engine.LiveObjects.Where(o => o.transform.parent == null).Select(o => o.transform).ToArray()
+            : t.parent.Cast<Transform>().ToArray();
+        return (t.parent == null ? "" : PathOf(t.parent) + "/") + NameOf(t, siblings);
     }
 
     private static string Click(string path)
