@@ -30,9 +30,13 @@ public static class Host
                     Engine.Run(Number(words[1]));
                     return "";
                 case "click":
-                    return words.Length > 3 ? PointerClick(words[1], Number(words[2]), Number(words[3])) : Click(words[1]);
+                    var point = words.Length > 3 && float.TryParse(words[words.Length - 2], NumberStyles.Float, CultureInfo.InvariantCulture, out _)
+                        && float.TryParse(words[words.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out _);
+                    return point
+                        ? PointerClick(Path(words, 2), Number(words[words.Length - 2]), Number(words[words.Length - 1]))
+                        : Click(Path(words, 0));
                 case "select":
-                    return Select(words[1], int.Parse(words[2]));
+                    return Select(Path(words, 1), int.Parse(words[words.Length - 1]));
                 case "tile":
                     return Tile(int.Parse(words[1]), int.Parse(words[2]));
                 case "key":
@@ -47,6 +51,12 @@ public static class Host
         {
         }
         return "unknown command: " + command + "\n";
+    }
+
+    /// <summary>The path between the command and its last numbers; a path may hold spaces.</summary>
+    private static string Path(string[] words, int numbers)
+    {
+        return string.Join(" ", words.Skip(1).Take(words.Length - 1 - numbers));
     }
 
     private static float Number(string word)

@@ -24,6 +24,8 @@ namespace Game.Tests
             ResetStatic(typeof(CommonData), "_isInitialised");
             ResetStatic(typeof(UserShop), "m_StoreController");
             ResetStatic(typeof(UserShop), "m_StoreExtensionProvider");
+            ResetStatic(typeof(CompleteProject.Purchaser), "m_StoreController");
+            ResetStatic(typeof(CompleteProject.Purchaser), "m_StoreExtensionProvider");
             SocialManager.Initialized = false;
             CommonData.IsMeltdown = false;
             CommonData.TransitionMenuName = null;
