@@ -15,6 +15,15 @@ namespace Game.Tests
             Engine.Run(0.5f);
         }
 
+        /// <summary>Names the signed-in user in the setting and starts the menu again.</summary>
+        protected static void SignIn(string user)
+        {
+            Environment.SetEnvironmentVariable("GAME_SIGNIN_USER", user);
+            SocialManager.Initialized = false;
+            Engine.LoadScene("menu");
+            Engine.Run(0.5f);
+        }
+
         protected static string Do(string command)
         {
             return Host.Run(command);

@@ -33,6 +33,9 @@ namespace Game.Tests
             Engine.LogHandler = Log.Add;
             Engine.Scenes["empty"] = () => { };
             Engine.LoadScene("empty");
+            GameService.Reported.Clear();
+            GameService.Achievements.Clear();
+            GameService.Users.Clear();
             GameService.LocalUser.Authenticate(ok => { });
         }
 
