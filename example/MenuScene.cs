@@ -51,6 +51,10 @@ public static class MenuScene
         arcade.animationFrames = new[] { Sprite("arcade_0"), Sprite("arcade_1"), Sprite("arcade_2") };
         arcade.speed = 0.2f;
         arcade.loop = true;
+        arcade.gameObject.Add<ArcadeAnimationHandler>();
+        var arcadeAnimator = arcade.gameObject.Add<Animator>();
+        arcadeAnimator.AddState("attract", 2f, "play").behaviours.Add(ScriptableObject.CreateInstance<ArcadeAnimSelector>());
+        arcadeAnimator.AddState("play", 2f, "attract");
 
         var ui = UI("UI", null, true, Screen.width, Screen.height);
         ui.Add<Canvas>();
@@ -88,7 +92,9 @@ public static class MenuScene
         volume.Add<Toggle>();
         toggleVolume.offImage = Img(volume, "Off");
         toggleVolume.audioSources = new[] { musicSource };
-        var credits = Label(UI("CreditsPanel", buttons, true, 600, 300), "Credits", Credits);
+        var creditsPanel = UI("CreditsPanel", buttons, true, 600, 300);
+        creditsPanel.transform.localPosition = new Vector3(Screen.width / 2f, 300);
+        var credits = Label(creditsPanel, "Credits", Credits);
         credits.rectTransform.sizeDelta = new Vector2(600, 120);
         credits.fontSize = 10;
         credits.gameObject.Add<TMPLinkHandler>();

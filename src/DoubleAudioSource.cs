@@ -10,6 +10,7 @@ public class DoubleAudioSource : MonoBehaviour
 {
     private AudioSource _current;
     private AudioSource _next;
+    private Coroutine _fade;
 
     public float pitch
     {
@@ -33,8 +34,8 @@ public class DoubleAudioSource : MonoBehaviour
     }
 
     /// <summary>
-    /// Fades to the clip after the delay. With forceRestart false, a clip that is already playing
-    /// goes on as it is.
+    /// Fades to the clip after the delay, taking over from a fade still under way. With
+    /// forceRestart false, a clip that is already playing goes on as it is.
     /// </summary>
     public void CrossFade(AudioClip clip, float maxVolume, float fadingTime, float delay = 0, bool forceRestart = true)
     {
@@ -42,7 +43,11 @@ public class DoubleAudioSource : MonoBehaviour
         {
             return;
         }
-        StartCoroutine(Fade(clip, maxVolume, fadingTime, delay));
+        if (_fade != null)
+        {
+            StopCoroutine(_fade);
+        }
+        _fade = StartCoroutine(Fade(clip, maxVolume, fadingTime, delay));
     }
 
     private IEnumerator Fade(AudioClip clip, float maxVolume, float fadingTime, float delay)

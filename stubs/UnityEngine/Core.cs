@@ -320,6 +320,11 @@ namespace UnityEngine
             return StartCoroutine(routine);
         }
 
+        public void StopCoroutine(Coroutine routine)
+        {
+            if (routine != null) routine.done = true;
+        }
+
         public void StopAllCoroutines()
         {
             foreach (var co in Engine.coroutines.Where(c => c.owner == (object)this)) co.done = true;
