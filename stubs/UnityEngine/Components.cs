@@ -14,7 +14,6 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
     }
 
     public class Sprite : Object
@@ -198,9 +197,7 @@ namespace UnityEngine
     {
         public float normalizedTime;
         public float length;
-        private string _name;
-        internal AnimatorStateInfo(string name, float time, float length) { _name = name; normalizedTime = time; this.length = length; }
-        public bool IsName(string name) { return _name == name; }
+        internal AnimatorStateInfo(float time, float length) { normalizedTime = time; this.length = length; }
     }
 
     public class StateMachineBehaviour : ScriptableObject
@@ -265,11 +262,10 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            return new AnimatorStateInfo(_current, _time, Current.length);
+            return new AnimatorStateInfo(_time, Current.length);
         }
 
         public void SetBool(string name, bool value) { _parameters[name] = value ? 1 : 0; }
-        public bool GetBool(string name) { return _parameters.TryGetValue(name, out var v) && v != 0; }
         public void SetInteger(string name, int value) { _parameters[name] = value; }
         public int GetInteger(string name) { return _parameters.TryGetValue(name, out var v) ? v : 0; }
         public void SetTrigger(string name) { _parameters[name] = 1; }

@@ -14,7 +14,6 @@ namespace UnityEngine.Events
     {
         protected List<TAction> _listeners = new List<TAction>();
         public void AddListener(TAction call) { _listeners.Add(call); }
-        public void RemoveListener(TAction call) { _listeners.Remove(call); }
         public void RemoveAllListeners() { _listeners.Clear(); }
 
         public object CloneEvent()
@@ -161,7 +160,6 @@ namespace TMPro
     public class TMP_TextInfo
     {
         public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];
-        public int linkCount { get { return linkInfo.Length; } }
     }
 
     public class TMP_Text : Graphic
@@ -261,7 +259,6 @@ namespace TMPro
         {
             public string text;
             public Sprite image;
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
             public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
         }
