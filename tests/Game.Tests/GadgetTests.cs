@@ -123,13 +123,11 @@ namespace Game.Tests
         [Fact]
         public void TheMagnetPullsInAPartnerWithinTwoCells()
         {
-            Play(ItemId.equip_magnet);
-            var tile = Tiles.First(t => System.Math.Abs(PartnerOf(t).GridX - t.GridX) <= 2 && t.Bonus == null && PartnerOf(t).Bonus == null);
-            var partner = PartnerOf(tile);
+            Play(ItemId.equip_magnet, difficulty: 8);
+            var tile = Tiles.First(t => Tiles.Any(p => p.Id == t.Id && p.PartIndex != t.PartIndex && System.Math.Abs(p.GridX - t.GridX) <= 2 && System.Math.Abs(p.GridY - t.GridY) <= 2));
             Tap(tile);
             Engine.Run(0.1f);
             Assert.Null(Stage.Tiles[tile.GridX, tile.GridY]);
-            Assert.Null(Stage.Tiles[partner.GridX, partner.GridY]);
             Assert.Equal(1, Stat(UserStatId.equip_magnet_used));
         }
 

@@ -53,13 +53,17 @@ namespace Game.Tests
             return Stage;
         }
 
-        /// <summary>Two cells holding the two parts of one unshielded Id, without a bonus when plain.</summary>
+        /// <summary>Two cells holding the two parts of one unshielded Id; a plain pair carries no bonus.</summary>
         protected static (int x1, int y1, int x2, int y2) Pair(bool plain = false)
         {
-            var tiles = Stage.Tiles.Cast<SwapTile>().Where(t => t != null && !t.IsShieldSet() && (!plain || t.Bonus == null)).ToList();
+            var tiles = Stage.Tiles.Cast<SwapTile>().Where(t => t != null && !t.IsShieldSet()).OrderBy(t => t.Bonus != null).ToList();
             foreach (var a in tiles)
                 foreach (var b in tiles)
-                    if (a.Id == b.Id && a.PartIndex == 0 && b.PartIndex == 1) return (a.GridX, a.GridY, b.GridX, b.GridY);
+                    if (a.Id == b.Id && a.PartIndex == 0 && b.PartIndex == 1)
+                    {
+                        if (plain) a.Bonus = b.Bonus = null;
+                        return (a.GridX, a.GridY, b.GridX, b.GridY);
+                    }
             throw new InvalidOperationException("no pair on the grid");
         }
 
