@@ -298,11 +298,20 @@ namespace UnityEngine
         public static void LogException(Exception e) { Log("Exception: " + e); }
     }
 
-    /// <summary>Kept in the file named by GAME_PREFS (default: game.prefs in the working folder), a key=value line each.</summary>
+    /// <summary>
+    /// Kept in the file named by GAME_PREFS (default: game.prefs in the working folder), a
+    /// key=value line each; written on Save and when the program ends, as Unity does.
+    /// </summary>
     public static class PlayerPrefs
     {
         private static Dictionary<string, int> _values;
         private static string _path;
+        private static bool _changed;
+
+        static PlayerPrefs()
+        {
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Save();
+        }
 
         private static Dictionary<string, int> Values
         {
@@ -311,6 +320,7 @@ namespace UnityEngine
                 var path = Environment.GetEnvironmentVariable("GAME_PREFS") ?? "game.prefs";
                 if (_values == null || path != _path)
                 {
+                    if (_values != null) Save();
                     _path = path;
                     _values = new Dictionary<string, int>();
                     if (File.Exists(path))
@@ -329,7 +339,7 @@ namespace UnityEngine
         public static void SetInt(string key, int value)
         {
             Values[key] = value;
-            Save();
+            _changed = true;
         }
 
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
@@ -337,13 +347,14 @@ namespace UnityEngine
         public static void DeleteAll()
         {
             Values.Clear();
-            Save();
+            _changed = true;
         }
 
         public static void Save()
         {
-            var values = Values;
-            File.WriteAllLines(_path, values.Select(p => p.Key + "=" + p.Value));
+            if (!_changed) return;
+            File.WriteAllLines(_path, _values.Select(p => p.Key + "=" + p.Value));
+            _changed = false;
         }
     }
 

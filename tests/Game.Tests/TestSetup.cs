@@ -47,6 +47,7 @@ namespace Game.Tests
 
         public void Dispose()
         {
+            PlayerPrefs.Save();
             File.Delete(PrefsFile);
         }
     }
