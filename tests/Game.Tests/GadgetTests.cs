@@ -87,7 +87,7 @@ namespace Game.Tests
         public void TheScannerMakesATappedTilesPartnersGlowAndMatchesThem()
         {
             Play(ItemId.equip_scanner);
-            var tile = Tiles.First(t => t.Bonus == null);
+            var tile = Tiles.First();
             var partner = PartnerOf(tile);
             Tap(tile);
             Assert.True(partner.IsEffect);
@@ -134,8 +134,8 @@ namespace Game.Tests
         [Fact]
         public void TheQuantumGadgetSelectsEveryTileOfTheSamePart()
         {
-            Play(ItemId.equip_quantum);
-            var tile = Tiles.First(t => t.Bonus == null);
+            Play(ItemId.equip_quantum, difficulty: 8);
+            var tile = Tiles.First();
             Tap(tile);
             Assert.Equal(Tiles.Count(t => t.Id == tile.Id && t.PartIndex == tile.PartIndex), Stage.SelectedTiles.Count);
             Tap(PartnerOf(tile));
