@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
+using System.Linq;
 
 /// <summary>
 /// Common data is a data container for the many scenes of Command Runner. Here you can store and retrieve global
@@ -60,13 +61,13 @@ public static class CommonData {
 			_lifeRestoreDates = new System.DateTime[_maxLives];
 			for(int i=0; i<_maxLives; i++) {
 
-                long lifeTempA = PlayerPrefs.GetInt(string.Format("timer_life_{0}_A", i));
+                long lifeTempA = (uint)PlayerPrefs.GetInt(string.Format("timer_life_{0}_A", i));
 				long lifeTempB = PlayerPrefs.GetInt(string.Format("timer_life_{0}_B", i));
 				long lifetemp = lifeTempA + (lifeTempB << 32);
 				_lifeRestoreDates[i] = DateTime.FromBinary(lifetemp);
 			}
 
-			long unlimitedTempA = PlayerPrefs.GetInt("timer_unlimited_end_A");
+			long unlimitedTempA = (uint)PlayerPrefs.GetInt("timer_unlimited_end_A");
 			long unlimitedTempB = PlayerPrefs.GetInt("timer_unlimited_end_B");
 			long unlimitedTemp = unlimitedTempA + (unlimitedTempB << 32);
 			_unlimitedTimeUnlock = PlayerPrefs.GetInt("timer_unlimited_unlock") == 0 ? false : true;
@@ -113,7 +114,7 @@ public static class CommonData {
 		
 		if(lives > 0) {
 			//Use a life
-			_lifeRestoreDates[lives-1] = DateTime.Now.AddMinutes(_lifeRestoreMinutes);
+			_lifeRestoreDates[Array.FindIndex(_lifeRestoreDates, date => DateTime.Now > date)] = DateTime.Now.AddMinutes(_lifeRestoreMinutes);
 			Save();
 		}
 	}
@@ -173,7 +174,7 @@ public static class CommonData {
 		}
 		
 		if(LivesAvailable() == 0) {
-			return _lifeRestoreDates[_lifeRestoreDates.Length-1] - DateTime.Now;
+			return _lifeRestoreDates.Min() - DateTime.Now;
 		}
 		
 		return TimeSpan.Zero;

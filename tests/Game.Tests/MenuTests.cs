@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -43,6 +45,30 @@ namespace Game.Tests
 
             ResetStatic(typeof(CommonData), "_isInitialised");
             Assert.Equal(0, CommonData.LivesAvailable());
+        }
+
+        [Fact]
+        public void ALifeThatCameBackIsUsedNextAndTheCountdownRunsToTheSoonestSavedDate()
+        {
+            for (var i = 0; i < 4; i++) CommonData.UseLife();
+            var dates = (DateTime[])typeof(CommonData).GetField("_lifeRestoreDates", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            dates[3] = DateTime.Now.AddMinutes(-1);
+            var soonest = DateTime.Now.AddMinutes(5);
+            if ((int)soonest.ToBinary() >= 0) soonest = soonest.AddTicks(1L << 31);
+            dates[1] = soonest;
+            CommonData.Save();
+
+            ResetStatic(typeof(CommonData), "_isInitialised");
+            Engine.LoadScene("menu");
+            Engine.Run(1f);
+            var screen = Do("show");
+            Assert.Contains("Battery: battery_1", screen);
+            Assert.Contains("Status/Text: Ready", screen);
+
+            StartStage();
+            Assert.Equal(0, CommonData.LivesAvailable());
+            ResetStatic(typeof(CommonData), "_isInitialised");
+            Assert.Equal(soonest, DateTime.Now + CommonData.TimeUntilGameplay(), TimeSpan.FromSeconds(1));
         }
     }
 }
