@@ -111,7 +111,7 @@ public class UserShop : MonoBehaviour, IStoreListener {
         }
         else
         {
-            return true;
+            return userInventory.currency >= item.Price;
         }
     }
 
@@ -285,6 +285,7 @@ public class UserShop : MonoBehaviour, IStoreListener {
         }
 
         LoadingText.text = "Purchase Complete!";
+        if (!ledBoard) ledBoard = FindObjectOfType<LedBoard>();
         if (ledBoard)
         {
             ledBoard.SetText("Thank you for your purchase/s! :)");
@@ -296,6 +297,8 @@ public class UserShop : MonoBehaviour, IStoreListener {
     public void OnPurchaseFailed(Product i, PurchaseFailureReason p)
     {
         Debug.LogFormat("purchase failed: {0}", p.ToString());
+        if (!LoadingPanel) LoadingPanel = GameObject.FindGameObjectWithTag("loadingPanel");
+        if (!ledBoard) ledBoard = FindObjectOfType<LedBoard>();
 
         LoadingPanel.SetActive(false);
 

@@ -70,6 +70,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ACoinItemBeyondTheCoinsOpensTheNotEnoughCoinsPanelAndTakesNothing()
+        {
+            Inventory.currency = 300;
+            OpenShop();
+            Assert.Contains("refused", Buy("30 Minutes"));
+            Assert.True(Host.Find("UI/ShopPanel/InsufficientFundsPanel").activeSelf);
+            Assert.Equal(300, Inventory.currency);
+            Assert.False(CommonData.UnlimitedMode);
+        }
+
+        [Fact]
         public void TheEquipmentDropdownsListOwnedGearSaveTheChoiceAndTheNextStagePlaysWithIt()
         {
             Inventory.SetStockLevel(ItemId.equip_cross, 1);
@@ -118,6 +129,18 @@ namespace Game.Tests
             Assert.True(Inventory.GetStockLevel(ItemId.equip_quantum) > 0);
             Shop.ProcessPurchase(new PurchaseEventArgs(new Product("iap_product_unlimited_time")));
             Assert.True(CommonData.UnlimitedTimeUnlock);
+        }
+
+        [Fact]
+        public void AfterAGameAnUnpaidPurchaseClosesTheNewMenusLoadingPanelAndTellsWhy()
+        {
+            StartStage().timer.Seconds = 0.2f;
+            RunUntil(() => Engine.CurrentScene == "menu" && Engine.FrameCount > 0);
+            Engine.Run(0.5f);
+
+            Buy("All Gizmos");
+            Assert.False(Host.Find("UI/LoadingPanel").activeSelf);
+            Assert.Contains("UNABLE TO COMPLETE PURCHASE - PURCHASING IS CURRENTLY UNAVAILABLE".Substring(0, 22), LedText(4f));
         }
 
         [Fact]
