@@ -87,11 +87,6 @@ public static class MenuScene
         var buttons = UI("Buttons", title, false);
         Btn(buttons, "ShopButton", () => menu.OpenPanel("shop"), "SHOP");
         Btn(buttons, "ResetButton", debug.ResetAchievements, "RESET ACHIEVEMENTS");
-        var volume = UI("VolumeToggle", buttons);
-        var toggleVolume = volume.Add<ToggleVolume>();
-        volume.Add<Toggle>();
-        toggleVolume.offImage = Img(volume, "Off");
-        toggleVolume.audioSources = new[] { musicSource };
         var creditsPanel = UI("CreditsPanel", buttons, true, 600, 300);
         creditsPanel.transform.localPosition = new Vector3(Screen.width / 2f, 300);
         var credits = Label(creditsPanel, "Credits", Credits);
@@ -106,6 +101,8 @@ public static class MenuScene
         titlePanel.gameoverAnimation.AddEvent("main", 1f, "ShowGameover");
         gameoverAnimation.Add<MeltdownPostHandler>().titlePanel = titlePanel;
 
+        // On the UI itself, so the saved setting applies whichever panel the menu opens on.
+        VolumeToggle(ui, musicSource);
         var shopPanel = ShopPanel(ui, menu, shop, inventory, stats, items);
         AdHandler(buttons, ui, shop, inventory, shopPanel, false);
         AdHandler(shopPanel.gameObject, ui, shop, inventory, shopPanel, true);

@@ -110,6 +110,7 @@ public static class StageScene
         animation.readyText = Label(powerup, "ReadyText", "POWER UP!");
         stage.PowerupAnimation = animation;
 
+        VolumeToggle(ui, stage.BgAudio.GetComponent<AudioSource>(), stage.Sfx.GetComponent<AudioSource>());
         Btn(ui, "PauseButton", stage.Pause, "PAUSE");
         Btn(ui, "EquipButton", stage.ToggleGadgetEquip, "EQUIP");
         var pause = UI("PausePanel", ui, false);

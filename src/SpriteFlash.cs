@@ -6,6 +6,7 @@ public class SpriteFlash : MonoBehaviour
     SpriteRenderer _spriteRenderer;
 
     public float flashRate;
+    float _currentFlashRate;
 
     // Start is called before the first frame update
     void Start()
@@ -16,5 +17,12 @@ public class SpriteFlash : MonoBehaviour
     // Update is called once per frame
     void Update()
     {   
+        _currentFlashRate += Time.deltaTime;
+
+        if (_currentFlashRate > flashRate)
+        {
+            _currentFlashRate = 0;
+            _spriteRenderer.enabled = !_spriteRenderer.enabled;
+        }
     }
 }

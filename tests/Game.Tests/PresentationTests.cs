@@ -19,17 +19,18 @@ namespace Game.Tests
         public void EachEventCrossFadesItsClipAndTheVolumeToggleMutesBothSourcesAndIsSaved()
         {
             Assert.Equal(new[] { "title_music" }, Playing("Music"));
-            Do("click UI/TitlePanel/Buttons/VolumeToggle");
+            Do("click UI/VolumeToggle");
             Assert.All(Host.Find("Music").GetComponents<AudioSource>(), s => Assert.True(s.mute));
             Assert.Equal(2, Host.Find("Music").GetComponents<AudioSource>().Length);
             Assert.Equal(0, PlayerPrefs.GetInt("prefs_audio_mute"));
             Engine.LoadScene("menu");
             Engine.Run(0.2f);
-            Assert.False(Find<Toggle>("UI/TitlePanel/Buttons/VolumeToggle").isOn);
+            Assert.False(Find<Toggle>("UI/VolumeToggle").isOn);
             Assert.All(Host.Find("Music").GetComponents<AudioSource>(), s => Assert.True(s.mute));
 
             var stage = StartStage();
             Assert.Equal(new[] { "stage_music" }, Playing("BgAudio"));
+            Assert.All(Host.Find("BgAudio").GetComponents<AudioSource>().Concat(Host.Find("Sfx").GetComponents<AudioSource>()), s => Assert.True(s.mute));
             var tiles = stage.Tiles.Cast<SwapTile>().Where(t => t != null).ToList();
             Do($"tile {tiles[0].GridX} {tiles[0].GridY}");
             var other = tiles.First(t => t != tiles[0] && (t.Id != tiles[0].Id || t.PartIndex == tiles[0].PartIndex));
@@ -45,6 +46,10 @@ namespace Game.Tests
             stage.timer.Seconds = 0.1f;
             Engine.Run(1.2f);
             Assert.Equal(new[] { "gameover_music" }, Playing("BgAudio"));
+            RunUntil(() => Engine.CurrentScene == "menu" && Engine.FrameCount > 0);
+            Engine.Run(0.2f);
+            Assert.True(Host.Find("UI/ShopPanel").activeSelf);
+            Assert.All(Host.Find("Music").GetComponents<AudioSource>(), s => Assert.True(s.mute));
         }
 
         [Fact]
@@ -111,15 +116,18 @@ namespace Game.Tests
             var ready = Find<Text>("UI/Equip/ReadyText").enabled;
             var fan = Find<Transform>("Fan").rotation.zAngle;
             var background = Find<Transform>("Background").position;
-            bool flashed = false, blinked = false;
+            var siren = Find<SpriteRenderer>("Siren").enabled;
+            bool flashed = false, blinked = false, sirenFlashed = false;
             for (var step = 0; step < 40; step++)
             {
                 Engine.Step();
                 flashed |= warning != Find<MeshRenderer>("Warning").enabled;
                 blinked |= ready != Find<Text>("UI/Equip/ReadyText").enabled;
+                sirenFlashed |= siren != Find<SpriteRenderer>("Siren").enabled;
             }
             Assert.True(flashed);
             Assert.True(blinked);
+            Assert.True(sirenFlashed);
             Assert.NotEqual(glow, Find<Image>("UI/Equip/Glow").color);
             Assert.NotEqual(fan, Find<Transform>("Fan").rotation.zAngle);
             Assert.NotEqual(background.y, Find<Transform>("Background").position.y);
