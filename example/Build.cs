@@ -56,14 +56,13 @@ public static class Build
     }
 
     /// <summary>The volume toggle with its Off image, muting every AudioSource on the given objects.</summary>
-    public static ToggleVolume VolumeToggle(GameObject parent, params AudioSource[] sources)
+    public static void VolumeToggle(GameObject parent, params AudioSource[] sources)
     {
         var volume = UI("VolumeToggle", parent);
         var toggleVolume = volume.Add<ToggleVolume>();
         volume.Add<Toggle>();
         toggleVolume.offImage = Img(volume, "Off");
         toggleVolume.audioSources = sources;
-        return toggleVolume;
     }
 
     /// <summary>A blank placeholder sprite; the name tells what it stands for.</summary>
