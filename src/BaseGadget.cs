@@ -242,10 +242,13 @@ public abstract class BaseGadget : MonoBehaviour, IGadget
                     _flashRate = 0f;
                 }
 
-                foreach (Image boltImage in _boltImages)
+                if (_boltImages != null)
                 {
-                    boltImage.transform.localScale = new Vector3(1f + _flashRate, 1f + _flashRate, 1f);
-                    boltImage.color = new Color(1f, 1f, 0f, 1f - (_flashRate / 3f));
+                    foreach (Image boltImage in _boltImages)
+                    {
+                        boltImage.transform.localScale = new Vector3(1f + _flashRate, 1f + _flashRate, 1f);
+                        boltImage.color = new Color(1f, 1f, 0f, 1f - (_flashRate / 3f));
+                    }
                 }
             }
             else
@@ -260,7 +263,7 @@ public abstract class BaseGadget : MonoBehaviour, IGadget
                 {  
                     _boltImages[0].transform.parent.gameObject.SetActive(false);
                 }
-                else
+                else if (_boltImages != null)
                 {
                     _flashRate += Time.deltaTime * 4f;
                     if (_flashRate > 3)

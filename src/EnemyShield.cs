@@ -21,7 +21,7 @@ public class EnemyShield : MonoBehaviour
     {
         health -= value;
 
-        _rendererFrame.sprite = _shieldImages[Mathf.Clamp((int)_imageStep * health, 0, 2)];
+        _rendererFrame.sprite = _shieldImages[Mathf.Clamp((int)(_imageStep * health), 0, 2)];
 
         // break shield, reset animation or add break animation
         if (health <= 0)

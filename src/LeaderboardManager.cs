@@ -184,10 +184,15 @@ public class LeaderboardManager : MonoBehaviour
                                 }                         
                                 entry.Selected = true;
                             }
+                            loadingPanel.SetActive(false);
+                            localLoaded = true;
                         });
                     }
-                    loadingPanel.SetActive(false);
-                    localLoaded = true;
+                    else
+                    {
+                        loadingPanel.SetActive(false);
+                        localLoaded = true;
+                    }
                 });
 
             while(!localLoaded)

@@ -12,7 +12,7 @@ public class LedBoard : MonoBehaviour
     public int boardLength = 22;
     
     private Text _textGo;
-    private string _textStream;
+    private string _textStream = string.Empty;
     private float _elapsed;
 
     public int FontSize { get { return _textGo.fontSize; } }

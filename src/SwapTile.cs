@@ -344,7 +344,7 @@ public class SwapTile : MonoBehaviour
 
     public bool IsShieldSet()
     {
-       return _shield.isActiveAndEnabled;
+       return _shield != null && _shield.isActiveAndEnabled;
     }
 
     public void SetShield()

@@ -64,7 +64,7 @@ public class TitlePanel : MenuPanel
                 float timeout = 5f;
                 while (!_scoreReported && timeout > 0f)
                 {
-                    timeout -= Time.deltaTime;
+                    timeout -= Time.unscaledDeltaTime;
                 }
             }
             else

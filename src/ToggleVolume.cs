@@ -13,7 +13,7 @@ public class ToggleVolume : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        var muted = PlayerPrefs.GetInt("prefs_audio_mute");
+        var muted = PlayerPrefs.GetInt("prefs_audio_mute", 1);
 
         _audioSources = new List<AudioSource>();
         foreach (var audioSource in audioSources)

@@ -30,11 +30,6 @@ namespace Assets.Script.Stage.Gadgets
 					hit = Physics2D.Raycast(mouse2D, Vector2.zero, 0f);
 					if ( hit )
 					{
-						var shield = hit.transform.gameObject.GetComponent<EnemyShield>();
-						if (shield != null)
-						{
-							shield.AddDamage(5);
-						}
 						var tile = hit.transform.gameObject.GetComponent<SwapTile>();
 						if ( tile != null)
 						{
