@@ -9,6 +9,6 @@ public class ArcadeAnimSelector : StateMachineBehaviour {
     override public void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) {
         // The seed is the current clock millisecond, so only 1000 distinct seeds can occur.
         UnityEngine.Random.InitState(DateTime.Now.Millisecond);
-        animator.SetInteger("ArcadeAnimSelect", UnityEngine.Random.Range(0, 1));
+        animator.SetInteger("ArcadeAnimSelect", UnityEngine.Random.Range(0, 2));
     }
 }

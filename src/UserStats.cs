@@ -69,7 +69,7 @@ public class UserStats : MonoBehaviour
             var roundLowKey = $"{_userId}:{store[i].Id}:{UserStatScope.round_low}";
             if (!PlayerPrefs.HasKey(roundLowKey) || reset)
             {
-                PlayerPrefs.SetInt(roundLowKey, 0);
+                PlayerPrefs.SetInt(roundLowKey, int.MaxValue);
             }
             store[i].RoundLow = PlayerPrefs.GetInt(roundLowKey);
 
@@ -84,7 +84,7 @@ public class UserStats : MonoBehaviour
             var gameLowKey = $"{_userId}:{store[i].Id}:{UserStatScope.game_low}";
             if (!PlayerPrefs.HasKey(gameLowKey) || reset)
             {
-                PlayerPrefs.SetInt(gameLowKey, 0);
+                PlayerPrefs.SetInt(gameLowKey, int.MaxValue);
             }
             store[i].GameLow = PlayerPrefs.GetInt(gameLowKey);
 
@@ -129,7 +129,7 @@ public class UserStats : MonoBehaviour
                 var roundLowKey = $"{_userId}:{stat}:{UserStatScope.round_low}";
                 if (!PlayerPrefs.HasKey(roundLowKey) || reset)
                 {
-                    PlayerPrefs.SetInt(roundLowKey, 0);
+                    PlayerPrefs.SetInt(roundLowKey, int.MaxValue);
                 }
                 record.RoundLow = PlayerPrefs.GetInt(roundLowKey);
 
@@ -143,7 +143,7 @@ public class UserStats : MonoBehaviour
                 var gameLowKey = $"{_userId}:{stat}:{UserStatScope.game_low}";
                 if (!PlayerPrefs.HasKey(gameLowKey) || reset)
                 {
-                    PlayerPrefs.SetInt(gameLowKey, 0);
+                    PlayerPrefs.SetInt(gameLowKey, int.MaxValue);
                 }
                 record.GameLow = PlayerPrefs.GetInt(gameLowKey);
 
@@ -202,7 +202,7 @@ public class UserStats : MonoBehaviour
 
 
             case UserStatScope.shop_available:
-                var shopKey = $"{_userId}_shop_{id}:available";
+                var shopKey = $"shop_{id}:available";
                 return PlayerPrefs.GetInt(shopKey, 0);
         }
 

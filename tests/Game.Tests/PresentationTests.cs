@@ -107,7 +107,14 @@ namespace Game.Tests
             arcade.SetInteger("ArcadeAnimSelect", 7);
             Engine.Run(2.1f);
             Assert.Equal("play", arcade.CurrentState);
-            Assert.Equal(0, arcade.GetInteger("ArcadeAnimSelect"));
+            var picked = new System.Collections.Generic.HashSet<int> { arcade.GetInteger("ArcadeAnimSelect") };
+            for (var exit = 0; exit < 40 && picked.Count < 2; exit++)
+            {
+                System.Threading.Thread.Sleep(7);
+                Engine.Run(4f);
+                picked.Add(arcade.GetInteger("ArcadeAnimSelect"));
+            }
+            Assert.Equal(new[] { 0, 1 }, picked.OrderBy(v => v));
             Assert.NotSame(frame, Find<SpriteRenderer>("TitleBack/Arcade").sprite);
 
             StartStage();

@@ -26,11 +26,13 @@ namespace Game.Tests
             Assert.Equal(8, stats.GetStat(UserStatId.people_saved, UserStatScope.game));
             Assert.Equal(0, stats.GetStat(UserStatId.people_saved, UserStatScope.round));
             Assert.Equal(5, stats.GetStat(UserStatId.people_saved, UserStatScope.round_high));
+            Assert.Equal(3, stats.GetStat(UserStatId.people_saved, UserStatScope.round_low));
 
             stats.PropagateStats(UserStatScope.game);
             var reread = NewStats();
             Assert.Equal(8, reread.GetStat(UserStatId.people_saved, UserStatScope.total));
             Assert.Equal(8, reread.GetStat(UserStatId.people_saved, UserStatScope.game_high));
+            Assert.Equal(8, reread.GetStat(UserStatId.people_saved, UserStatScope.game_low));
             Assert.Equal(0, reread.GetStat(UserStatId.people_saved, UserStatScope.game));
         }
 
