@@ -246,14 +246,14 @@ public class CrossGadget : BaseGadget
             hA.color = new Color(0f, 0f, 1f, hA.color.a - (Time.unscaledDeltaTime * rate));
             vA.color = new Color(0f, 0f, 1f, vA.color.a - (Time.unscaledDeltaTime * rate));
 
-            hA.transform.localScale -= new Vector3(0f, scaleRate, 1f);
-            vA.transform.localScale -= new Vector3(scaleRate, 0f, 1f);
+            hA.transform.localScale -= new Vector3(0f, scaleRate, 0f);
+            vA.transform.localScale -= new Vector3(scaleRate, 0f, 0f);
 
             hB.color = new Color(0f, 0f, 1f, hB.color.a - (Time.unscaledDeltaTime * rate));
             vB.color = new Color(0f, 0f, 1f, vB.color.a - (Time.unscaledDeltaTime * rate));
 
-            hB.transform.localScale -= new Vector3(0f, scaleRate, 1f);
-            vB.transform.localScale -= new Vector3(scaleRate, 0f, 1f);
+            hB.transform.localScale -= new Vector3(0f, scaleRate, 0f);
+            vB.transform.localScale -= new Vector3(scaleRate, 0f, 0f);
 
             if (!gameObject.activeSelf)
             {

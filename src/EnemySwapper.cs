@@ -38,7 +38,7 @@ public class EnemySwapper : MonoBehaviour
         {
             _renderer.enabled = true;
 
-            float degrees = progress * 360f / 45f * 45f;
+            float degrees = (int)(progress * 360f / 45f) * 45f;
             _renderer.color = Color.Lerp(Color.red, Color.yellow, progress);
             transform.rotation = Quaternion.Euler(0f, 0f, 360f - degrees);
         }

@@ -958,12 +958,12 @@ public class StageManager : MonoBehaviour
 
                 while (_deathAnimations.transform.childCount > 0)
                 {
-                    currentDeathAnimationLimit -= Time.deltaTime;
+                    currentDeathAnimationLimit -= 0.1f;
                     if (currentDeathAnimationLimit <= 0f)
                     {
-                        foreach (Transform child in _deathAnimations.transform)
+                        for (var i = _deathAnimations.transform.childCount - 1; i >= 0; i--)
                         {
-                            DestroyImmediate(child.gameObject);
+                            DestroyImmediate(_deathAnimations.transform.GetChild(i).gameObject);
                         }
 
                         break;

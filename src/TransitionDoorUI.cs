@@ -67,7 +67,7 @@ public class TransitionDoorUI : MonoBehaviour
                             {
                                 IsCompleted = true;
                                 _leftDoor.gameObject.transform.localPosition = new Vector3(-_leftDoor.rect.width, 0, 0);
-                                _rightDoor.gameObject.transform.localPosition = new Vector3(_leftDoor.rect.width, 0, 0);
+                                _rightDoor.gameObject.transform.localPosition = new Vector3(_rightDoor.rect.width, 0, 0);
                                 if (_completedCallback != null)
                                 { 
                                     _completedCallback(gameObject);
