@@ -296,7 +296,7 @@ public class AdHandler : MonoBehaviour
     /// Uses scaled deltaTime, so a fade stalls while timeScale is 0. A panel without a CanvasGroup
     /// is neither shown nor hidden.
     /// </summary>
-    IEnumerator FadePanel(bool fadeOut, float speed, GameObject panel)
+    internal static IEnumerator FadePanel(bool fadeOut, float speed, GameObject panel)
     {
         CanvasGroup canvasGroup = panel.GetComponent<CanvasGroup>();
 

@@ -225,11 +225,6 @@ public abstract class BaseGadget : MonoBehaviour, IGadget
                     PowerupOverlay.Overlay.transform.position = new Vector3(PowerupOverlay.Overlay.transform.position.x, 0.315f - (PowerupOverlay.Overlay.color.a * 0.5f), 0f);
                 }
 
-                if (_boltImages != null)
-                {
-                    _boltImages[0].transform.parent.gameObject.SetActive(true);
-                }
-
                 float fillValue = (_charge / 30);
 
                 _equipChargeParent.gameObject.SetActive(false);
@@ -244,6 +239,7 @@ public abstract class BaseGadget : MonoBehaviour, IGadget
 
                 if (_boltImages != null)
                 {
+                    _boltImages[0].transform.parent.gameObject.SetActive(true);
                     foreach (Image boltImage in _boltImages)
                     {
                         boltImage.transform.localScale = new Vector3(1f + _flashRate, 1f + _flashRate, 1f);

@@ -10,40 +10,10 @@ public abstract class MenuPanel : MonoBehaviour
     public abstract void Initialise();
 
     /// <summary>
-    /// Uses scaled deltaTime, so a fade stalls while timeScale is 0. A panel without a CanvasGroup
-    /// is neither shown nor hidden.
+    /// Fades a sub-panel in or out as the ad confirm panel fades.
     /// </summary>
     protected IEnumerator FadePanel(bool fadeOut, float speed, GameObject panel)
     {
-        CanvasGroup canvasGroup = panel.GetComponent<CanvasGroup>();
-
-        if (canvasGroup)
-        {
-            if (fadeOut)
-            {
-                canvasGroup.alpha = 1.0f;
-                while (canvasGroup.alpha > 0.0f)
-                {
-                    canvasGroup.alpha -= Time.deltaTime * speed;
-                    yield return null;
-                }
-
-                panel.SetActive(false);
-                canvasGroup.alpha = 0.0f;
-            }
-            else
-            {
-                canvasGroup.alpha = 0.0f;
-                panel.SetActive(true);
-                while (canvasGroup.alpha < 1.0f)
-                {
-                    canvasGroup.alpha += Time.deltaTime * speed;
-                    yield return null;
-                }
-                canvasGroup.alpha = 1.0f;
-            }
-        }
-
-        yield return null;
+        return AdHandler.FadePanel(fadeOut, speed, panel);
     }
 }
