@@ -107,6 +107,7 @@ namespace Game.Tests
             arcade.SetInteger("ArcadeAnimSelect", 7);
             Engine.Run(2.1f);
             Assert.Equal("play", arcade.CurrentState);
+            Assert.NotSame(frame, Find<SpriteRenderer>("TitleBack/Arcade").sprite);
             var picked = new System.Collections.Generic.HashSet<int> { arcade.GetInteger("ArcadeAnimSelect") };
             for (var exit = 0; exit < 40 && picked.Count < 2; exit++)
             {
@@ -115,7 +116,6 @@ namespace Game.Tests
                 picked.Add(arcade.GetInteger("ArcadeAnimSelect"));
             }
             Assert.Equal(new[] { 0, 1 }, picked.OrderBy(v => v));
-            Assert.NotSame(frame, Find<SpriteRenderer>("TitleBack/Arcade").sprite);
 
             StartStage();
             var glow = Find<Image>("UI/Equip/Glow").color;
