@@ -368,7 +368,7 @@ public class StageManager : MonoBehaviour
         _respawnQueue = new List<string[]>();
     }
 
-    public void UpdateMatchGrid2()
+    public void UpdateMatchGridBySpawnChance()
     {
         var spawnedTiles = new List<SwapTile>();
 
@@ -393,40 +393,40 @@ public class StageManager : MonoBehaviour
         reducedMaxRows = Mathf.Clamp(reducedMaxRows, 1, rows);
 
         var gridSpacingMp = 1.3f;
-        var gridSpacingX_half = (columns * gridSpacingMp)/2f - 0.65f;
-        List<SwapTile> currentMatchGrid = null;
+        var gridSpacingX_half = (columns * gridSpacingMp)/2f - gridSpacingMp/2f;
+        List<SwapTile> spawnTemplates = null;
 
         for (var iterations = 0; iterations < (reducedMaxRows * columns)/2; iterations++)
         {
             var randomIndex = UnityEngine.Random.Range(0, 4000);
             if (randomIndex < 3500)
             {
-                currentMatchGrid = _chanceTemplates[0];
+                spawnTemplates = _chanceTemplates[0];
             } 
             else if (randomIndex < 3750)
             {
-                currentMatchGrid = _chanceTemplates[1];
+                spawnTemplates = _chanceTemplates[1];
             }
             else if (randomIndex < 3925)
             {
-                currentMatchGrid = _chanceTemplates[2];
+                spawnTemplates = _chanceTemplates[2];
             }
             else if (randomIndex < 3975)
             {
-                currentMatchGrid = _chanceTemplates[3];
+                spawnTemplates = _chanceTemplates[3];
             } 
             else if (randomIndex < 4000)
             {
-                currentMatchGrid = _chanceTemplates[4];
+                spawnTemplates = _chanceTemplates[4];
             }
            
-            var templateIndex = Random.Range(0, currentMatchGrid.Count);
+            var templateIndex = Random.Range(0, spawnTemplates.Count);
             
-            var newTile1 = TilePool.GetTile(currentMatchGrid[templateIndex].Id,
+            var newTile1 = TilePool.GetTile(spawnTemplates[templateIndex].Id,
                 new Vector3(100, 3.5f, 0),
                 Quaternion.identity);
            
-            var newTile2 = TilePool.GetTile(currentMatchGrid[templateIndex].Id,
+            var newTile2 = TilePool.GetTile(spawnTemplates[templateIndex].Id,
                 new Vector3(100, 3.5f, 0),
                 Quaternion.identity);
                 
@@ -578,7 +578,7 @@ public class StageManager : MonoBehaviour
         {
             if (gadget.id == itemId)
             {
-                _currentGadget = (BaseGadget)Instantiate(gadget);
+                _currentGadget = Instantiate(gadget);
                 _currentGadget.EquipParent = equipParent;
                 _currentGadget.SfxSource = Sfx;
                 _currentGadget.PowerupIndicator = PowerupIndicator;
@@ -708,8 +708,6 @@ public class StageManager : MonoBehaviour
     {
         CommonData.UseLife();
 
-        var ui = GameObject.Find("UI");
-
         _startScene.LoadScene("stage", true);
         while (_startScene.IsAnimating)
         {
@@ -729,7 +727,7 @@ public class StageManager : MonoBehaviour
             yield return new WaitForSeconds(0.1f);
         }
 
-        UpdateMatchGrid2();
+        UpdateMatchGridBySpawnChance();
 
         _matchCount = 0;
         timer.Set(20);
@@ -808,7 +806,7 @@ public class StageManager : MonoBehaviour
                 for (var tileIndex = 0; tileIndex < _selectedTiles.Count; tileIndex += 2)
                 {
                     var points = PlayerPrefs.GetInt("points");
-                    { points++; }
+                    points++;
                     PlayerPrefs.SetInt("points", points);
 
                     var tile = _selectedTiles[tileIndex + 1];
@@ -905,7 +903,7 @@ public class StageManager : MonoBehaviour
                 _swapperTiles.Clear();
 
                 Difficulty++;
-                UpdateMatchGrid2();
+                UpdateMatchGridBySpawnChance();
                 timer.Set(20);
                 timer.Play();
 
@@ -991,7 +989,7 @@ public class StageManager : MonoBehaviour
                 }
                 else
                 {
-                    UpdateMatchGrid2();
+                    UpdateMatchGridBySpawnChance();
                     timer.Set(20);
                     timer.Play();
                     _subState = StageSubState.Running;
@@ -1022,7 +1020,7 @@ public class StageManager : MonoBehaviour
     IEnumerator StateNewGame()
     {
         var door = Resources.Load<TransitionDoorUI>("UI/Prefabs/Transitions/TransitionDoor");
-        var doorInstance = (TransitionDoorUI) Instantiate(door, GameObject.Find("UI").transform);
+        var doorInstance = Instantiate(door, GameObject.Find("UI").transform);
         doorInstance.Initialize(TransitionDoorType.OpenToClosed, 100, (doorGo) =>
         {
             StartCoroutine("LoadSceneCoroutine", "stage");
