@@ -47,9 +47,9 @@ public class AdHandler : MonoBehaviour
             return;
         }
 
-        AdvertisementOptions testOptions = (AdvertisementOptions)options;
-        _showConfirm = (testOptions & AdvertisementOptions.ShowConfirm) != 0;
-        _showResult = (testOptions & AdvertisementOptions.ShowResult) != 0;
+        AdvertisementOptions adOptions = (AdvertisementOptions)options;
+        _showConfirm = (adOptions & AdvertisementOptions.ShowConfirm) != 0;
+        _showResult = (adOptions & AdvertisementOptions.ShowResult) != 0;
 
         if (_showConfirm)
         {
@@ -82,11 +82,11 @@ public class AdHandler : MonoBehaviour
                 StartCoroutine(FadePanel(true, 5.0f, confirmPanel));
             }
 
-            var options2 = new ShowOptions()
+            var showOptions = new ShowOptions()
             {
                 resultCallback = HandleAdCallback
             };
-            Advertisement.Show("rewardedVideo", options2);
+            Advertisement.Show("rewardedVideo", showOptions);
         }
       
 

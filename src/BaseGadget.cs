@@ -346,7 +346,7 @@ public abstract class BaseGadget : MonoBehaviour, IGadget
         }
         if (!IsEquipped)
         {
-            float tempCharge = _charge;
+            float previousCharge = _charge;
             if ((_addonFlags & AddonType.ChargeSpeed) != 0)
             {
                 _charge += 1.2f;
@@ -357,7 +357,7 @@ public abstract class BaseGadget : MonoBehaviour, IGadget
             }
             _charge += (chargeLevel == 1 ? -0.2f : chargeLevel == 2 ? 0f : 0.2f);
             _charge = Mathf.Clamp(_charge, 0, 30);
-            if (_charge == 30 && tempCharge != 30)
+            if (_charge == 30 && previousCharge != 30)
             {
                 PowerupIndicator.SetTrigger("indicator");
                 _stats.IncrementStat(UserStatId.full_charge_reached, UserStatScope.round, 1);

@@ -119,7 +119,7 @@ public class CrossGadget : BaseGadget
 
                         if (!isFirstTile)
                         {
-                            List<SwapTile> _newList = new List<SwapTile>();
+                            List<SwapTile> matchedTiles = new List<SwapTile>();
 
                             for (int i = 0; i < _stage.SelectedTiles.Count; i++)
                             {
@@ -131,8 +131,8 @@ public class CrossGadget : BaseGadget
                                         _stage.SelectedTiles[i].Id == _stage.SelectedTiles[j].Id &&
                                         _stage.SelectedTiles[i].PartIndex != _stage.SelectedTiles[j].PartIndex)
                                     {
-                                        _newList.Add(_stage.SelectedTiles[i]);
-                                        _newList.Add(_stage.SelectedTiles[j]);
+                                        matchedTiles.Add(_stage.SelectedTiles[i]);
+                                        matchedTiles.Add(_stage.SelectedTiles[j]);
 
                                         _stage.SelectedTiles[i] = null;
                                         _stage.SelectedTiles[j] = null;
@@ -149,7 +149,7 @@ public class CrossGadget : BaseGadget
 
                             ResetCursor();
 
-                            _stage.SelectedTiles = _newList;
+                            _stage.SelectedTiles = matchedTiles;
 
                             if (_stage.SelectedTiles.Count > 1)
                             {

@@ -207,16 +207,16 @@ public class ShopPanel : MenuPanel
 
     public void OnConsumable1Changed(int index)
     {
-        ItemId cons2Item = _equipCons1Values[index];
-        PlayerPrefs.SetInt("equip_cons1", (int)cons2Item);
+        ItemId cons1Item = _equipCons1Values[index];
+        PlayerPrefs.SetInt("equip_cons1", (int)cons1Item);
         PlayerPrefs.Save();
         UpdateEquipmentUI();
     }
 
     public void OnConsumable2Changed(int index)
     {
-        ItemId cons1Item = _equipCons2Values[index];
-        PlayerPrefs.SetInt("equip_cons2", (int)cons1Item);
+        ItemId cons2Item = _equipCons2Values[index];
+        PlayerPrefs.SetInt("equip_cons2", (int)cons2Item);
         PlayerPrefs.Save();
         UpdateEquipmentUI();
     }

@@ -13,7 +13,7 @@ public class ToggleVolume : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        var muted = PlayerPrefs.GetInt("prefs_audio_mute", 1);
+        var soundOn = PlayerPrefs.GetInt("prefs_audio_mute", 1);
 
         _audioSources = new List<AudioSource>();
         foreach (var audioSource in audioSources)
@@ -22,13 +22,13 @@ public class ToggleVolume : MonoBehaviour
         }
 
         _toggle = GetComponent<Toggle>();
-        _toggle.isOn = muted == 1 ? true : false;
+        _toggle.isOn = soundOn == 1;
         _toggle.onValueChanged.AddListener((value) =>
         {
             offImage.gameObject.SetActive(!value);
-            foreach (var _audioSource in _audioSources)
+            foreach (var audioSource in _audioSources)
             {
-                _audioSource.mute = !value;
+                audioSource.mute = !value;
             }
             PlayerPrefs.SetInt("prefs_audio_mute", value ? 1 : 0);
         });
