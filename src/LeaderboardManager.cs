@@ -72,8 +72,7 @@ public class LeaderboardManager : MonoBehaviour
 
         if(!Social.localUser.authenticated)
         {
-            var name = "Google Play Store";
-            loginText.text = "Log in to " + name + " to view online scores";
+            loginText.text = "Log in to Google Play Store to view online scores";
             loginText.transform.parent.gameObject.SetActive(true);
 
             LeaderboardEntry entry = Instantiate(entryTemplate, content.transform);
@@ -200,7 +199,6 @@ public class LeaderboardManager : MonoBehaviour
                 yield return new WaitForSeconds(0.1f);
             }
 
-            RectTransform contentPanel = content.GetComponent<RectTransform>();
             Canvas.ForceUpdateCanvases();
             yield return null;
             scrollBar.verticalNormalizedPosition = 1 - normalizedVerticalPosition;

@@ -18,7 +18,7 @@ public class ScannerGadget : BaseGadget
 			PowerupOverlay.CursorTemplate.color = Color.cyan;
 			_cursors = new SpriteRenderer[18];
 			_cursors[0] = PowerupOverlay.CursorTemplate;
-			for (var i = 0; i < 17; i++)
+			for (var i = 0; i < _cursors.Length - 1; i++)
 			{
 				_cursors[i+1] = Instantiate(PowerupOverlay.CursorTemplate, PowerupOverlay.transform);
 			}

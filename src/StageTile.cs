@@ -49,10 +49,6 @@ public class StageTile : MonoBehaviour
     void Start()
     {
         _update = true;
-
-        MeshRenderer r = GetComponent<MeshRenderer>();
-
-
     }
 
     // Update is called once per frame
